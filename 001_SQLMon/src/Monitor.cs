@@ -10,6 +10,7 @@ namespace SQLMon
     using System.Diagnostics;
     using System.Linq;
     using System.Windows.Forms;
+    using Norretor.SQLMon;
 
     #endregion
 
