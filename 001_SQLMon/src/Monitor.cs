@@ -234,8 +234,9 @@ namespace SQLMon
                                     }
 
                                     Int32 step = Convert.ToInt32(stepInfo);
-                                    // The step number is used as a row index into the steps table.
-                                    // Values at or past its row count leave the text empty.
+                                    // Step numbers count from 1 and an idle job's is 0, which shows the
+                                    // first step. Numbers past the steps table leave the text empty.
+                                    step = Math.Max(step - 1, 0);
                                     if (step < ds.Tables[1].Rows.Count)
                                     {
                                         cmd = "--" + ds.Tables[1].Rows[step]["subsystem"].ToString() + "\r\n\r\n" + ds.Tables[1].Rows[step]["command"].ToString();
