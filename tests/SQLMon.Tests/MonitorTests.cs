@@ -194,7 +194,7 @@ namespace SQLMon.Tests
         public void AFailedQueryShowsItsMessageAndEnablesTheToolbarAgain()
         {
             Open("wrong");
-            Assert.Contains("Login failed for user 'sa'.", Message(() => Click("tbRefresh")));
+            Assert.Contains("Login failed for user 'sa'.", Message(() => Item<ToolStripButton>("tbRefresh").PerformClick()));
             Assert.True(Item<ToolStripButton>("tbRefresh").Enabled && Item<ToolStripButton>("tbKill").Enabled);
         }
 
@@ -204,11 +204,11 @@ namespace SQLMon.Tests
             Open("secret");
             Refresh(Statuses.All);
             Select("SQLMon");
-            Assert.Contains("Cannot use KILL to kill your own process.", Message(() => Click("tbKill")));
+            Assert.Contains("Cannot use KILL to kill your own process.", Message(() => Item<ToolStripButton>("tbKill").PerformClick()));
             Click("tbJobs");
             Click("tbRefresh");
             Select("Index maintenance");
-            Assert.Contains("refused because the job is not currently running.", Message(() => Click("tbKill")));
+            Assert.Contains("refused because the job is not currently running.", Message(() => Item<ToolStripButton>("tbKill").PerformClick()));
         }
 
         private DataGridView Grid
@@ -254,9 +254,10 @@ namespace SQLMon.Tests
             return (T)((ToolStrip)monitor.Controls.Find("toolStrip1", true)[0]).Items[name];
         }
 
+        /// <summary>Clicks a toolbar button; a message box that the click shows fails the test.</summary>
         private void Click(String name)
         {
-            Item<ToolStripButton>(name).PerformClick();
+            Assert.Null(Message(() => Item<ToolStripButton>(name).PerformClick()));
         }
 
         private void Key(Keys key)
