@@ -312,17 +312,18 @@ namespace SqlServerStandIn
                 session["last_request_start_time"] = DateTime.Now;
                 session.EventType = type == 0x01 ? "Language Event" : "RPC Event";
                 session.Text = text ?? String.Empty;
+                UInt16 status = 0;
                 try
                 {
-                    var rows = Execute(session, text ?? String.Empty, parameters, reply);
-                    session["logical_reads"] = (Int64)session["logical_reads"] + rows;
-                    reply.Done(type == 0x01 ? (Byte)0xFD : (Byte)0xFE, 0, 0);
+                    session["logical_reads"] = (Int64)session["logical_reads"] + Execute(session, session.Text, parameters, reply);
                 }
                 catch (SqlError e)
                 {
                     reply.Error(e);
-                    reply.Done(type == 0x01 ? (Byte)0xFD : (Byte)0xFE, 0x02, 0);
+                    status = 0x02;
                 }
+
+                reply.Done(type == 0x01 ? (Byte)0xFD : (Byte)0xFE, status, 0);
 
                 session["cpu_time"] = (Int32)session["cpu_time"] + (Int32)stopwatch.ElapsedMilliseconds;
                 session["last_request_end_time"] = DateTime.Now;
