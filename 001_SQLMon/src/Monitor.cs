@@ -423,9 +423,10 @@ namespace SQLMon
             using (new DisposableState(this, Commands))
             {
                 DataTable dt = SqlDataSourceEnumerator.Instance.GetDataSources();
-                // Uses InstanceName when it is present and non-empty, otherwise ServerName. For
-                // example, a row with ServerName "DB1" and an empty InstanceName yields "DB1".
-                var servers = from r in dt.AsEnumerable() select !r.IsNull("InstanceName") && !String.IsNullOrEmpty(r["InstanceName"].ToString()) ? r["InstanceName"].ToString() : r["ServerName"].ToString();
+                // Uses ServerName\InstanceName when InstanceName is present and non-empty, otherwise
+                // ServerName. For example, ServerName "DB1" with InstanceName "SQLEXPRESS" yields
+                // "DB1\SQLEXPRESS", and with an empty InstanceName yields "DB1".
+                var servers = from r in dt.AsEnumerable() select !r.IsNull("InstanceName") && !String.IsNullOrEmpty(r["InstanceName"].ToString()) ? r["ServerName"].ToString() + "\\" + r["InstanceName"].ToString() : r["ServerName"].ToString();
                 servers.ToList().ForEach(s =>
                     {
                         // Only servers not yet stored are added, matched case-insensitively, with
