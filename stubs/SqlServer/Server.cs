@@ -45,7 +45,7 @@ namespace SqlServerStandIn
     {
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
         private static readonly Regex Select = new Regex(@"^\s*SELECT\s+(?<items>.+?)\s+FROM\s+(?<from>[\w.]+)(\s+\w+)?(\s+JOIN\s+[\w.]+\s+\w+\s+ON\s+[\w.]+\s*=\s*[\w.]+)?(\s+WHERE\s+(?<column>[\w.]+)\s*=\s*'(?<value>([^']|'')*)')?\s*$", Options);
-        private static readonly Regex Item = new Regex(@"^\s*(?<expression>[\w.]+)(\s+AS\s+(?<alias>\w+))?\s*$", Options);
+        private static readonly Regex Item = new Regex(@"^\s*(?<expression>[\w.]+(\s*\+\s*[\w.]+)*)(\s+AS\s+(?<alias>\w+))?\s*$", Options);
         private static readonly Regex InputBuffer = new Regex(@"^\s*dbcc\s+INPUTBUFFER\s*\(\s*(?<id>\d+)\s*\)\s*$", Options);
         private static readonly Regex HelpJob = new Regex(@"^\s*exec\s+msdb\.dbo\.sp_help_job\s+'(?<id>([^']|'')*)'\s*$", Options);
         private static readonly Regex Kill = new Regex(@"^\s*kill\s+(?<id>\d+)\s*$", Options);
@@ -54,7 +54,8 @@ namespace SqlServerStandIn
         {
             { "session_id", typeof(Int32) }, { "login_time", typeof(DateTime) }, { "host_name", typeof(String) },
             { "host_process_id", typeof(Int32) }, { "login_name", typeof(String) }, { "program_name", typeof(String) },
-            { "cpu_time", typeof(Int32) }, { "logical_reads", typeof(Int64) }, { "last_request_start_time", typeof(DateTime) },
+            { "cpu_time", typeof(Int32) }, { "logical_reads", typeof(Int64) }, { "reads", typeof(Int64) }, { "writes", typeof(Int64) },
+            { "last_request_start_time", typeof(DateTime) },
             { "last_request_end_time", typeof(DateTime) }, { "status", typeof(String) },
         };
         private static readonly Dictionary<String, Type> JobColumns = new Dictionary<String, Type> { { "job_id", typeof(Guid) }, { "name", typeof(String) } };
@@ -256,6 +257,8 @@ namespace SqlServerStandIn
             {
                 { "login_time", now }, { "host_name", field(36) }, { "host_process_id", BitConverter.ToInt32(m, 16) },
                 { "login_name", name }, { "program_name", field(48) }, { "cpu_time", 0 }, { "logical_reads", 0L },
+                // Everything is kept in memory, so no session reads or writes a disk.
+                { "reads", 0L }, { "writes", 0L },
                 { "last_request_start_time", now }, { "last_request_end_time", now }, { "status", "sleeping" },
             };
             session.Client = client;
@@ -346,7 +349,7 @@ namespace SqlServerStandIn
 
                 Func<String, String> column = e =>
                     {
-                        var name = e.Substring(e.IndexOf('.') + 1).ToLowerInvariant();
+                        var name = e.Substring(e.IndexOf('.') + 1).Trim().ToLowerInvariant();
                         return schema.ContainsKey(name) ? name : throw new SqlError(207, 16, "Invalid column name '" + name + "'.");
                     };
                 IEnumerable<Dictionary<String, Object>> rows = schema == JobColumns ? jobs : (IEnumerable<Dictionary<String, Object>>)sessions.Values;
@@ -364,10 +367,11 @@ namespace SqlServerStandIn
                 {
                     var expression = item.Success ? item.Groups["expression"].Value : throw new SqlError(102, 15, "Incorrect syntax near '" + item.Value.Trim() + "'.");
                     var isNumber = Int32.TryParse(expression, out var number);
-                    var name = isNumber || expression.ToUpperInvariant() == "NULL" ? null : column(expression);
+                    var name = isNumber || expression.ToUpperInvariant() == "NULL" ? null : column(expression.Split('+')[0]);
+                    var added = expression.Split('+').Skip(1).Select(column).ToList();
                     names.Add(item.Groups["alias"].Success ? item.Groups["alias"].Value : name ?? String.Empty);
                     types.Add(name == null ? typeof(Int32) : schema[name]);
-                    values.Add(r => name != null ? r[name] : isNumber ? (Object)number : null);
+                    values.Add(r => name != null ? added.Aggregate(r[name], (sum, a) => (Int64)sum + (Int64)r[a]) : isNumber ? (Object)number : null);
                 }
 
                 return reply.Table(names, types, rows.Select(r => values.Select(v => v(r)).ToArray()).ToList());
