@@ -367,8 +367,9 @@ namespace SqlServerStandIn
                 {
                     var expression = item.Success ? item.Groups["expression"].Value : throw new SqlError(102, 15, "Incorrect syntax near '" + item.Value.Trim() + "'.");
                     var isNumber = Int32.TryParse(expression, out var number);
-                    var name = isNumber || expression.ToUpperInvariant() == "NULL" ? null : column(expression.Split('+')[0]);
-                    var added = expression.Split('+').Skip(1).Select(column).ToList();
+                    var terms = expression.Split('+');
+                    var name = isNumber || expression.ToUpperInvariant() == "NULL" ? null : column(terms[0]);
+                    var added = terms.Skip(1).Select(column).ToList();
                     names.Add(item.Groups["alias"].Success ? item.Groups["alias"].Value : name ?? String.Empty);
                     types.Add(name == null ? typeof(Int32) : schema[name]);
                     values.Add(r => name != null ? added.Aggregate(r[name], (sum, a) => (Int64)sum + (Int64)r[a]) : isNumber ? (Object)number : null);
