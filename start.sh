@@ -3,13 +3,13 @@
 # 127.0.0.1:1433 and then SQLMon, under Xvfb where there is no display. The stand-in ends with SQLMon.
 set -e
 cd "$(dirname "$0")"
-dotnet build -v q -nologo 001_SQLMon
+dotnet build -v q -nologo SQLMon
 dotnet build -v q -nologo stubs/SqlServer
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe --jobs stubs/SqlServer/jobs.txt &
 server=$!
 trap 'kill $server' EXIT
 if [ -n "$DISPLAY" ]; then
-    mono 001_SQLMon/bin/Debug/net48/SQLMon.exe
+    mono SQLMon/bin/Debug/net48/SQLMon.exe
 else
-    xvfb-run -a mono 001_SQLMon/bin/Debug/net48/SQLMon.exe
+    xvfb-run -a mono SQLMon/bin/Debug/net48/SQLMon.exe
 fi
