@@ -23,7 +23,7 @@ namespace SQLMon
         private ToolStripLabel toolStripLabel3;
         private ToolStripTextBox ttbUserName;
         private ToolStripLabel toolStripLabel4;
-        private ToolStripTextBox tcbPassword;
+        private ToolStripTextBox ttbPassword;
         private ToolStripButton tbProcesses;
         private ToolStripButton tbJobs;
         private ToolStripSeparator toolStripSeparator1;
@@ -86,7 +86,7 @@ namespace SQLMon
             this.toolStripLabel3 = new ToolStripLabel();
             this.ttbUserName = new ToolStripTextBox();
             this.toolStripLabel4 = new ToolStripLabel();
-            this.tcbPassword = new ToolStripTextBox();
+            this.ttbPassword = new ToolStripTextBox();
             this.dgvProcesses = new DataGridView();
             this.spid = new DataGridViewTextBoxColumn();
             this.blocked = new DataGridViewTextBoxColumn();
@@ -131,7 +131,7 @@ namespace SQLMon
             this.toolStripLabel3,
             this.ttbUserName,
             this.toolStripLabel4,
-            this.tcbPassword});
+            this.ttbPassword});
             this.toolStrip1.Location = new System.Drawing.Point(0, 0);
             this.toolStrip1.Name = "toolStrip1";
             this.toolStrip1.Size = new System.Drawing.Size(851, 25);
@@ -260,10 +260,10 @@ namespace SQLMon
             this.toolStripLabel4.Text = "Password:";
 
             // 
-            // tcbPassword
+            // ttbPassword
             // 
-            this.tcbPassword.Name = "tcbPassword";
-            this.tcbPassword.Size = new System.Drawing.Size(90, 23);
+            this.ttbPassword.Name = "ttbPassword";
+            this.ttbPassword.Size = new System.Drawing.Size(90, 23);
 
             // 
             // dgvProcesses

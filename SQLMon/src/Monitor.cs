@@ -131,7 +131,7 @@ namespace SQLMon
                 csb.ApplicationName = Settings.Title;
                 csb.DataSource = tcbServers.Text;
                 csb.UserID = ttbUserName.Text;
-                csb.Password = tcbPassword.Text;
+                csb.Password = ttbPassword.Text;
                 return new SqlConnection(csb.ConnectionString);
             }
         }
@@ -341,7 +341,7 @@ namespace SQLMon
             }
 
             si.Server = server;
-            si.Password = tcbPassword.Text;
+            si.Password = ttbPassword.Text;
             si.User = ttbUserName.Text;
             Settings.Instance.ObjectType = ObjectType;
             Settings.Instance.LastServer = server;
@@ -393,7 +393,7 @@ namespace SQLMon
             var p = Settings.Instance.Servers.FirstOrDefault(p2 => p2.Server.ToLower() == server.ToLower());
             if (p != null)
             {
-                tcbPassword.Text = p.Password;
+                ttbPassword.Text = p.Password;
                 ttbUserName.Text = p.User;
             }
         }

@@ -58,7 +58,7 @@ namespace SQLMon.Tests
             Assert.Equal(new Object[] { "other", address }, Item<ToolStripComboBox>("tcbServers").Items.Cast<Object>());
             Assert.Equal(address, Item<ToolStripComboBox>("tcbServers").SelectedItem);
             Assert.Equal("sa", Item<ToolStripTextBox>("ttbUserName").Text);
-            Assert.Equal("secret", Item<ToolStripTextBox>("tcbPassword").Text);
+            Assert.Equal("secret", Item<ToolStripTextBox>("ttbPassword").Text);
             Assert.True(Item<ToolStripButton>("tbJobs").Checked);
             Assert.False(Item<ToolStripButton>("tbProcesses").Checked);
             Assert.Equal(Statuses.Sleeping, Item<ToolStripComboBox>("tcbStatuses").SelectedItem);
@@ -174,9 +174,9 @@ namespace SQLMon.Tests
             Open(null);
             Item<ToolStripComboBox>("tcbServers").SelectedItem = "other";
             Assert.Equal("bob", Item<ToolStripTextBox>("ttbUserName").Text);
-            Assert.Equal("pw", Item<ToolStripTextBox>("tcbPassword").Text);
+            Assert.Equal("pw", Item<ToolStripTextBox>("ttbPassword").Text);
             Item<ToolStripComboBox>("tcbServers").SelectedItem = address;
-            Assert.Equal("secret", Item<ToolStripTextBox>("tcbPassword").Text);
+            Assert.Equal("secret", Item<ToolStripTextBox>("ttbPassword").Text);
             Click("tbJobs");
             Click("tbRefresh");
             Assert.Equal(3, Grid.Rows.Count);
@@ -245,7 +245,7 @@ namespace SQLMon.Tests
             if (password != null)
             {
                 Item<ToolStripComboBox>("tcbServers").Text = address;
-                Item<ToolStripTextBox>("tcbPassword").Text = password;
+                Item<ToolStripTextBox>("ttbPassword").Text = password;
             }
         }
 
