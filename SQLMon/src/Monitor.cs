@@ -104,9 +104,9 @@ namespace SQLMon
                         break;
                 }
 
-                var ds = Query(SQL);
+                var dt = Query(SQL);
                 dgvProcesses.AutoGenerateColumns = false;
-                dgvProcesses.DataSource = ds;
+                dgvProcesses.DataSource = dt;
                 conn.Close();
             }
 
@@ -209,11 +209,11 @@ namespace SQLMon
                                 Int32 sessionId;
                                 // Only a numeric Id is queried. A row whose Id does not parse
                                 // gives no result and empty text.
-                                var rawValue = Int32.TryParse(Id, out sessionId) ? Query("dbcc INPUTBUFFER(" + sessionId + ")") : null;
+                                var inputBuffer = Int32.TryParse(Id, out sessionId) ? Query("dbcc INPUTBUFFER(" + sessionId + ")") : null;
                                 // The DBCC INPUTBUFFER result has EventType, Parameters and
                                 // EventInfo, so column 2 is the statement text. No rows leaves the
                                 // text empty.
-                                cmd = ((rawValue != null) && (rawValue.Rows.Count > 0)) ? rawValue.Rows[0][2] as String : String.Empty;
+                                cmd = ((inputBuffer != null) && (inputBuffer.Rows.Count > 0)) ? inputBuffer.Rows[0][2] as String : String.Empty;
                                 break;
 
                             case ObjectTypes.Job:
