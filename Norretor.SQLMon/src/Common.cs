@@ -1,6 +1,3 @@
-using System.Windows.Forms;
-using System.Data.SqlClient;
-
 namespace Norretor.SQLMon
 {
     /// <summary>

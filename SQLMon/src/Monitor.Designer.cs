@@ -28,7 +28,6 @@ namespace SQLMon
         private ToolStripButton tbJobs;
         private ToolStripSeparator toolStripSeparator1;
         private ToolStripSeparator toolStripSeparator2;
-        private DataGridViewTextBoxColumn last_batch;
         private DataGridViewTextBoxColumn spid;
         private DataGridViewTextBoxColumn blocked;
         private DataGridViewTextBoxColumn dbid;

@@ -3,7 +3,6 @@ namespace SQLMon
     #region using directives
 
     using System;
-    using System.Collections.Generic;
     using System.Data;
     using System.Data.Sql;
     using System.Data.SqlClient;
