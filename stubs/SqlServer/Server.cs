@@ -54,7 +54,7 @@ namespace SqlServerStandIn
         {
             { "session_id", typeof(Int32) }, { "login_time", typeof(DateTime) }, { "host_name", typeof(String) },
             { "host_process_id", typeof(Int32) }, { "login_name", typeof(String) }, { "program_name", typeof(String) },
-            { "cpu_time", typeof(Int32) }, { "logical_reads", typeof(Int64) }, { "reads", typeof(Int64) }, { "writes", typeof(Int64) },
+            { "cpu_time", typeof(Int32) }, { "reads", typeof(Int64) }, { "writes", typeof(Int64) },
             { "last_request_start_time", typeof(DateTime) },
             { "last_request_end_time", typeof(DateTime) }, { "status", typeof(String) },
         };
@@ -256,7 +256,7 @@ namespace SqlServerStandIn
             var session = new Session
             {
                 { "login_time", now }, { "host_name", field(36) }, { "host_process_id", BitConverter.ToInt32(m, 16) },
-                { "login_name", name }, { "program_name", field(48) }, { "cpu_time", 0 }, { "logical_reads", 0L },
+                { "login_name", name }, { "program_name", field(48) }, { "cpu_time", 0 },
                 // Everything is kept in memory, so no session reads or writes a disk.
                 { "reads", 0L }, { "writes", 0L },
                 { "last_request_start_time", now }, { "last_request_end_time", now }, { "status", "sleeping" },
@@ -318,7 +318,7 @@ namespace SqlServerStandIn
                 UInt16 status = 0;
                 try
                 {
-                    session["logical_reads"] = (Int64)session["logical_reads"] + Execute(session, session.Text, parameters, reply);
+                    Execute(session, session.Text, parameters, reply);
                 }
                 catch (SqlError e)
                 {
